@@ -18,7 +18,7 @@ if [ -f "$top/src/schema.sql" ]; then
 fi
 export GEARS_POSTGRES="Host=127.0.0.1;Port=$pgport;Username=postgres;Database=gears"
 export GEARS_CONNECTION="Server=tcp:127.0.0.1,$port;User ID=sa;Password=unused;Encrypt=False"
-dotnet build "$top/stubs/SqlServer" -o "$tmp/stub" >/dev/null || exit 1
+dotnet build "$top/stubs/SqlServer" -o "$tmp/stub" >"$tmp/build" || { cat "$tmp/build"; exit 1; }
 dotnet "$tmp/stub/SqlServer.dll" "$port" "$GEARS_POSTGRES" & stub=$!
 until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do kill -0 $stub || exit 1; sleep 0.2; done
 "$@"

@@ -132,9 +132,10 @@ public class GCommonTests
     [Fact]
     public void AccessIsGrantedOnlyThroughARoleHoldingTheCodeForThatModule()
     {
-        Sql("INSERT INTO it.Users VALUES ('ana'), ('ben')");
-        Sql("INSERT INTO it.UsersDetail VALUES ('ana', 'CLERK'), ('ana', 'VIEWER')");
-        Sql("INSERT INTO it.UserRolesDetail VALUES ('CLERK', 'SO', 'ADD,EDIT'), ('VIEWER', 'PO', 'VIEW'), ('ADMIN', 'SO', 'DEL')");
+        Sql("INSERT INTO it.Users VALUES ($1), ($2)", "ana", "ben");
+        Sql("INSERT INTO it.UsersDetail VALUES ($1, $2), ($1, $3)", "ana", "CLERK", "VIEWER");
+        Sql("INSERT INTO it.UserRolesDetail VALUES ($1, $2, $3), ($4, $5, $6), ($7, $2, $8)",
+            "CLERK", "SO", "ADD,EDIT", "VIEWER", "PO", "VIEW", "ADMIN", "DEL");
         string conn = GCommon.ConnectionString();
         Assert.Equal("WITH ACCESS" + NL, GCommon.ACCESS("ana", "SO", "EDIT", conn));
         Assert.Equal("", GCommon.ACCESS("ana", "SO", "VIEW", conn));

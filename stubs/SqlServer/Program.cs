@@ -38,7 +38,7 @@ static void Serve(TcpClient client, string pg)
                     Done(w, 0, 0);
                 }));
             else if (type == 0x01) // SQL_BATCH
-                Send(s, Tokens(w => Batch(w, db, Encoding.Unicode.GetString(msg, BitConverter.ToInt32(msg), msg.Length - BitConverter.ToInt32(msg)))));
+                Send(s, Tokens(w => Batch(w, db, Encoding.Unicode.GetString(msg.AsSpan(BitConverter.ToInt32(msg))))));
         }
     }
     catch (IOException) { }
@@ -75,7 +75,7 @@ static void Send(Stream s, byte[] data)
 static byte[] Tokens(Action<BinaryWriter> write)
 {
     var ms = new MemoryStream();
-    write(new BinaryWriter(ms, Encoding.Unicode));
+    write(new BinaryWriter(ms));
     return ms.ToArray();
 }
 
