@@ -21,17 +21,17 @@ public class GCommonTests
         db.Open();
         using var cmd = new NpgsqlCommand(sql, db);
         foreach (var value in values)
-            cmd.Parameters.Add(new NpgsqlParameter { Value = value });
+            cmd.Parameters.Add(new NpgsqlParameter { Value = value ?? DBNull.Value });
         return cmd.ExecuteScalar();
     }
 
     static void AddDoc(string table, string doc, string doc2 = null, string doc3 = null, string transType = null) =>
         Sql("INSERT INTO Documents (TableName, DocNumber, DocNumber2, DocNumber3, TransType) VALUES ($1, $2, $3, $4, $5)",
-            table, doc, (object)doc2 ?? DBNull.Value, (object)doc3 ?? DBNull.Value, (object)transType ?? DBNull.Value);
+            table, doc, doc2, doc3, transType);
 
     static object Column(string column, string table, string doc, string doc2 = null) =>
         Sql($"SELECT {column} FROM Documents WHERE TableName = $1 AND DocNumber = $2 AND DocNumber2 IS NOT DISTINCT FROM $3",
-            table, doc, (object)doc2 ?? DBNull.Value);
+            table, doc, doc2);
 
     static GearsParameter Gp(string table, string doc, string user = null, string action = null) =>
         new GearsParameter { _Table = table, _DocNo = doc, _UserId = user, _Action = action, _Connection = GCommon.ConnectionString() };
