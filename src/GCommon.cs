@@ -401,11 +401,11 @@ namespace GearsCommon
             }
             catch
             {
-                result = "";
+                throw;
             }
 
-            // The caller always gets a trimmed, non-null string, and it is empty when no row came
-            // back.
+            // The caller gets a trimmed, non-null string, and it is empty when no row came back; a
+            // failed database call reaches the caller as its exception.
             return (result ?? "").Trim();
 
         }

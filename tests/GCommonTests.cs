@@ -121,12 +121,12 @@ public class GCommonTests
     }
 
     [Fact]
-    public void SystemSettingReadsTheValueOrGivesEmpty()
+    public void SystemSettingReadsTheValueGivesEmptyWhenMissingAndThrowsWhenTheCallFails()
     {
         Sql("INSERT INTO it.SystemSetting (Code, Value) VALUES ($1, $2)", "O'Brien", " Gears Co ");
         Assert.Equal("Gears Co", GCommon.SystemSetting("O'Brien", GCommon.ConnectionString()));
         Assert.Equal("", GCommon.SystemSetting("NO_SUCH_CODE", GCommon.ConnectionString()));
-        Assert.Equal("", GCommon.SystemSetting("O'Brien", "Server=tcp:127.0.0.1,1;Connect Timeout=1;Encrypt=False"));
+        Assert.Throws<System.Data.SqlClient.SqlException>(() => GCommon.SystemSetting("O'Brien", "Server=tcp:127.0.0.1,1;Connect Timeout=1;Encrypt=False"));
     }
 
     [Fact]
