@@ -296,13 +296,12 @@ namespace GearsCommon
             string strSql;
             DataTable rsCah;
 
-            // Reads as "is null or empty", so a missing document number is reported here.
-            if (!String.IsNullOrEmpty(gp._DocNo) == false)
+            if (String.IsNullOrEmpty(gp._DocNo))
             {
                 sms += "Parameter Docno must not be empty!" + Environment.NewLine;
             }
 
-            if (!String.IsNullOrEmpty(gp._UserId) == false)
+            if (String.IsNullOrEmpty(gp._UserId))
             {
                 sms += "Parameter UserID must not be empty!" + Environment.NewLine;
             }
@@ -337,17 +336,17 @@ namespace GearsCommon
             string strSql;
             DataTable rsCah;
 
-            if (!String.IsNullOrEmpty(gp._DocNo) == false)
+            if (String.IsNullOrEmpty(gp._DocNo))
             {
                 sms += "Parameter Docno must not be empty!" + Environment.NewLine;
             }
 
-            if (!String.IsNullOrEmpty(gp._UserId) == false)
+            if (String.IsNullOrEmpty(gp._UserId))
             {
                 sms += "Parameter UserID must not be empty!" + Environment.NewLine;
             }
 
-            if (!String.IsNullOrEmpty(gp._TransType) == false)
+            if (String.IsNullOrEmpty(gp._TransType))
             {
                 sms += "Parameter Transtype must not be empty!" + Environment.NewLine;
             }
